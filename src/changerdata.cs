@@ -51,9 +51,9 @@ namespace chargemanager
             {
                 int index = 0;
                 
-                // B8 packets are never length checked, so any packet shorter than 61 bytes throws
-                // IndexOutOfRangeException.
-                _isright = true;
+                // A packet shorter than the 61 bytes that the last cell ends in sets isright to false
+                // and leaves the remaining fields at their defaults.
+                _isright = packet.Length >= 61;
                 if (_isright == false)
                 {
                     return;

@@ -159,14 +159,15 @@ namespace chargemanager
         [Fact]
         public void packetlengths()
         {
-            // B6 decodes nothing from a packet of another length.
+            // B6 decodes nothing from a packet of another length, B8 nothing from a short one.
             changerdata data = new changerdata(new byte[111], "B6");
             Assert.False(data.isright);
             Assert.Equal("", data.status);
             Assert.Equal("", data.batttype);
             Assert.Equal(0, data.capacity);
-            // B8 checks no length, so a short packet throws.
-            Assert.Throws<IndexOutOfRangeException>(() => new changerdata(new byte[60], "B8"));
+            data = new changerdata(new byte[60], "B8");
+            Assert.False(data.isright);
+            Assert.Equal("", data.status);
         }
 
         [Fact]
